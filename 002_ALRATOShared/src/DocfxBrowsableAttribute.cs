@@ -1,0 +1,8 @@
+using System;
+
+namespace ALRATO.Shared {
+	public class DocfxBrowsableAttribute : Attribute {
+		public DocfxBrowsableAttribute() {
+		}
+	}
+}
