@@ -1,4 +1,4 @@
-using ALRATO.Shared.MultiLanguage;
+using LorlaRio.FrameworkExceptions.MultiLanguage;
 using System;
 using System.Runtime.Serialization;
 

@@ -37,7 +37,7 @@ namespace ALRATO.Shared
                     Type baseType = type.BaseType;
                     if (null != baseType)
                     {
-                        pi = GetPropertyRecursive(baseType, name);
+                        pi = GetPropertyRecursive(baseType, name, parameterTypes);
                         if (null != pi)
                         {
                             return pi;

@@ -120,8 +120,6 @@ namespace LorlaRio.FrameworkExceptions
         /// <returns>The assembly display version.</returns>
         public static string GetAssemblyDisplayVersion()
         {
-            // displayVersion is never assigned, so this branch runs and rebuilds the text on every
-            // call; the cached branch below is not reached.
             if (string.IsNullOrWhiteSpace(displayVersion))
             {
                 string informationalVersion;            // example: '0.72.25.16403' or '0.72.25.16403-beta.2 de638e8c62'
@@ -149,7 +147,7 @@ namespace LorlaRio.FrameworkExceptions
                     // would put a space at the very front.
                     if (beginOfNumbers > 0) // may not be 0
                     {
-                        modifier = modifier.Substring(0, beginOfNumbers) + ' ' + modifier.Substring(beginOfNumbers);
+                        modifier = modifier.Substring(0, beginOfNumbers).TrimEnd('.') + ' ' + modifier.Substring(beginOfNumbers);
                     }
 
                     // Capitalize first letter:
@@ -172,7 +170,7 @@ namespace LorlaRio.FrameworkExceptions
                 // Compose:
                 //          #AppVersion# #AppDescription#
                 //          #AppVersion# #AppModifier# #AppDescription#
-                return new Version(informationalVersion).Trim() + modifier + description;
+                return displayVersion = new Version(informationalVersion).Trim() + modifier + description;
             }
 
             return displayVersion;
