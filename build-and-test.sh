@@ -10,6 +10,8 @@ dotnet build FSClientLauncher.slnx -c Release
 out=tests/FSClientLauncher.Tests/bin/Release/net48
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all
+# the launcher keeps its config, cache and logs under these folders: the tests get fresh ones
+export XDG_CONFIG_HOME="$(mktemp -d)" XDG_DATA_HOME="$(mktemp -d)"
 status=0
 mono "$runner" "$out/FSClientLauncher.Tests.dll" -noshadow -xml "$out/results.xml" || status=$?
 python3 - "$out/results.xml" <<'PY'

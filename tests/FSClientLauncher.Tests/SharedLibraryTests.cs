@@ -18,9 +18,9 @@ namespace FSClientLauncher.Tests
 		[Fact]
 		public void VersionGettersParseTheBuiltAssemblyVersion()
 		{
-			Assert.Equal(new Version(1, 0, 0), FEx.VersionUtilities.GetAssemblyFileVersion());
-			Assert.Equal("1.0", FEx.VersionUtilities.GetAssemblyDisplayVersion());
-			Assert.Equal("1.0", VersionUtilities.GetAssemblyDisplayVersion());
+			Assert.Equal(new Version(4, 8, 0), FEx.VersionUtilities.GetAssemblyFileVersion());
+			Assert.Equal("4.8", FEx.VersionUtilities.GetAssemblyDisplayVersion());
+			Assert.Equal("4.8", VersionUtilities.GetAssemblyDisplayVersion());
 		}
 
 		[Fact]

@@ -96,7 +96,7 @@ namespace LorlaRio.FSClientLauncher.Services
 			if (!String.IsNullOrEmpty(versionJavaHome))
 				javaHome = versionJavaHome;
 
-			return new JavaRuntime(Path.Combine(javaHome, "bin", "javaw.exe"), ConfigService.Get.Java21VmArguments);
+			return new JavaRuntime(Path.Combine(javaHome, "bin", "javaw.exe"), javaVersionNumber == 11 ? ConfigService.Get.Java11VmArguments : ConfigService.Get.Java21VmArguments);
 		}
 
 		private static JavaRuntime GetJava8Runtime()
