@@ -2,6 +2,7 @@ namespace FSClientLauncher.Setup.Gui
 {
     using Microsoft.Deployment.WindowsInstaller;
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+    using InstallMessage = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.InstallMessage;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
