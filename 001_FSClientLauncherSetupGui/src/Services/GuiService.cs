@@ -8,12 +8,10 @@ namespace FSClientLauncher.Setup.Gui.Services
     /// </summary>
     internal class GuiService : IGuiService
     {
-        private readonly SetupApplication application;
         private readonly Dispatcher dispatcher;
 
         public GuiService(SetupApplication application, Dispatcher dispatcher)
         {
-            this.application = application;
             this.dispatcher = dispatcher;
         }
 

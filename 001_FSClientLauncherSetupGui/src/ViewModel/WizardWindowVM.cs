@@ -17,7 +17,6 @@ namespace FSClientLauncher.Setup.Gui.ViewModel
         public const int PageError = 4;
 
         private readonly SetupApplication application;
-        private readonly IGuiService guiService;
         private readonly IUacService uacService;
         private int pageIndex = PageStart;
         private bool isRunning = false;
@@ -27,7 +26,6 @@ namespace FSClientLauncher.Setup.Gui.ViewModel
         public WizardWindowVM(SetupApplication application, IGuiService guiService, IUacService uacService)
         {
             this.application = application;
-            this.guiService = guiService;
             this.uacService = uacService;
             this.StartCommand = new DelegateCommand(_ => this.Start());
             this.CancelCommand = new DelegateCommand(_ => this.application.RequestCancelProgress());
