@@ -181,9 +181,10 @@ namespace ALRATO.Shared {
 				yield break;
 			}
 
-			IEnumerator<T> e = source.GetEnumerator();
-			while (e.MoveNext()) {
-				yield return GetChunk(e, chunkSize);
+			using (IEnumerator<T> e = source.GetEnumerator()) {
+				while (e.MoveNext()) {
+					yield return GetChunk(e, chunkSize).ToList();
+				}
 			}
 		}
 

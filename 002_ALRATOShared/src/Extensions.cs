@@ -29,6 +29,10 @@ namespace ALRATO.Shared {
 			where TAttribute : Attribute {
 			Type type = value.GetType();
 			string name = Enum.GetName(type, value);
+			if(name == null) {
+				return Enumerable.Empty<TAttribute>();
+			}
+
 			return type.GetField(name)
 				.GetCustomAttributes(false)
 				.OfType<TAttribute>();

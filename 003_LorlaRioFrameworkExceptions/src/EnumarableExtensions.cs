@@ -37,15 +37,15 @@ namespace LorlaRio.FrameworkExceptions
                 yield break;
             }
 
-            // A single enumerator is shared by every chunk, so chunks must be read fully and in
-            // order; skipping or buffering a chunk shifts the next one. The enumerator is never
-            // disposed.
-            IEnumerator<T> enumerator = source.GetEnumerator();
-
-            while (enumerator.MoveNext())
+            // A single enumerator is shared by every chunk, so each chunk is read into a list
+            // before it is returned; the enumerator is disposed when the chunks end or are left.
+            using (IEnumerator<T> enumerator = source.GetEnumerator())
             {
-                // MoveNext has already placed the first element of the chunk in Current.
-                yield return EnumerateChunk(enumerator, chunkSize);
+                while (enumerator.MoveNext())
+                {
+                    // MoveNext has already placed the first element of the chunk in Current.
+                    yield return EnumerateChunk(enumerator, chunkSize).ToList();
+                }
             }
         }
 

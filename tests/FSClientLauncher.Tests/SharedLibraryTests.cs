@@ -79,6 +79,14 @@ namespace FSClientLauncher.Tests
 		{
 			var chunks = FEx.EnumarableExtensions.Chunk(Enumerable.Range(1, 5), 2).Select(c => c.ToArray()).ToArray();
 			Assert.Equal(new[] { 5 }, chunks[2]);
+			foreach (var buffered in new[] { EnumerableExtensions.Chunk(Enumerable.Range(1, 5), 2).ToList(), FEx.EnumarableExtensions.Chunk(Enumerable.Range(1, 5), 2).ToList() })
+			{
+				Assert.Equal<IEnumerable<int>>(new[] { new[] { 1, 2 }, new[] { 3, 4 }, new[] { 5 } }, buffered);
+			}
+			var disposed = false;
+			IEnumerable<int> Source() { try { yield return 1; yield return 2; yield return 3; } finally { disposed = true; } }
+			FEx.EnumarableExtensions.Chunk(Source(), 2).First();
+			Assert.True(disposed);
 			Assert.Equal(new[] { "aa", "b" }, FEx.EnumarableExtensions.DistinctBy(new[] { "aa", "b", "cc" }, s => s.Length));
 			Assert.Equal(new[] { 3, 1, 2 }, FEx.EnumarableExtensions.OrderBySample(new[] { 1, 2, 3 }, new[] { 3, 1 }));
 			Assert.Equal("a1", FEx.EnumarableExtensions.ToDictionaryChecked(new[] { "a1", "a2" }, s => s[0], s => s)['a']);
