@@ -91,9 +91,9 @@ namespace ALRATO.Shared {
 			}
 			else {
 				int i = 0;
-				Dictionary<TSource, int> dict = sampleArray.ToDictionaryChecked((item) => item, (item) => i++, localComparer);
+				Dictionary<TSource, int> dict = sampleArray.Where((item) => item != null).ToDictionaryChecked((item) => item, (item) => i++, localComparer);
 				return source.OrderBy ((item) => { 
-					return dict.TryGetValue(item, out int j) ? j : (unkownLast ? int.MaxValue : int.MinValue); 
+					return item != null && dict.TryGetValue(item, out int j) ? j : (unkownLast ? int.MaxValue : int.MinValue); 
 				});
 			}
 		}
@@ -139,10 +139,10 @@ namespace ALRATO.Shared {
 			}
 			else {
 				int i = 0;
-				Dictionary<TKey, int> dict = sampleArray.ToDictionaryChecked((item) => item, (item) => i++, localComparer);
+				Dictionary<TKey, int> dict = sampleArray.Where((item) => item != null).ToDictionaryChecked((item) => item, (item) => i++, localComparer);
 				return source.OrderBy((item) => {
 					TKey key = keySelector(item);
-					return dict.TryGetValue(key, out int j) ? j : (unkownLast ? int.MaxValue : int.MinValue);
+					return key != null && dict.TryGetValue(key, out int j) ? j : (unkownLast ? int.MaxValue : int.MinValue);
 				});
 			}
 		}

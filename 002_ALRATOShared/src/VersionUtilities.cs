@@ -227,7 +227,7 @@ namespace ALRATO.Shared
             {
                 return null;
             }
-            if (version.Build > 0 && version.Revision > 0)
+            if (version.Revision > 0)
             {
                 return version;
             }
@@ -264,7 +264,7 @@ namespace ALRATO.Shared
                 case 4:
                     return version;
             }
-            throw new ArgumentOutOfRangeException("fieldCount has to be between 1 and 4.");
+            throw new ArgumentOutOfRangeException(nameof(fieldCount), "fieldCount has to be between 1 and 4.");
         }
 
         /// <summary>

@@ -218,11 +218,10 @@ namespace LorlaRio.FrameworkExceptions
 
             // elementSelector runs only for a new key, so a repeated sample value keeps the
             // position of its first occurrence.
-            var dict = sampleArray.ToDictionaryChecked(item => item, item => cnt++, localComparer);
+            var dict = sampleArray.Where(item => item != null).ToDictionaryChecked(item => item, item => cnt++, localComparer);
 
-            // A null element throws here because dictionary keys cannot be null; the linear path
-            // above accepts null.
-            return source.OrderBy(item => dict.TryGetValue(item, out var res) ? res : (unkownLast ? int.MaxValue : int.MinValue));
+            // Dictionary keys cannot be null, so a null element is sorted as unknown.
+            return source.OrderBy(item => item != null && dict.TryGetValue(item, out var res) ? res : (unkownLast ? int.MaxValue : int.MinValue));
         }
 
         /// <summary>
@@ -295,14 +294,14 @@ namespace LorlaRio.FrameworkExceptions
             
             int cnt = 0;
             
-            // Same first-occurrence indexing as the non-keyed overload; a null selected key throws
-            // in TryGetValue.
-            var dict = sampleArray.ToDictionaryChecked(item => item, item => cnt++, localComparer);
+            // Same first-occurrence indexing as the non-keyed overload; a null selected key is
+            // sorted as unknown.
+            var dict = sampleArray.Where(item => item != null).ToDictionaryChecked(item => item, item => cnt++, localComparer);
             
             return source.OrderBy(item =>
             {
                 var itemKey = keySelector(item);
-                if (dict.TryGetValue(itemKey, out var res))
+                if (itemKey != null && dict.TryGetValue(itemKey, out var res))
                 {
                     return res;
                 }

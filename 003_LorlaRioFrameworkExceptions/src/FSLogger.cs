@@ -118,7 +118,17 @@ namespace LorlaRio.FrameworkExceptions
         public FSLoggerFileListener(string filePath)
         {
             this.filePath = filePath;
-            InitFileStream();
+            try
+            {
+                InitFileStream();
+            }
+            catch
+            {
+                // The base constructor has subscribed already; a listener without a file must not
+                // stay subscribed.
+                FSLogger.OnWrite -= logger_OnWrite;
+                throw;
+            }
         }
 
         void InitFileStream()

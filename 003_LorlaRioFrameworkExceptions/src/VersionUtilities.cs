@@ -269,7 +269,7 @@ namespace LorlaRio.FrameworkExceptions
                 return null;
             }
 
-            if (version.Build > 0 && version.Revision > 0)
+            if (version.Revision > 0)
             {
                 return version;
             }
@@ -312,7 +312,7 @@ namespace LorlaRio.FrameworkExceptions
                 case 4:
                     return version;
                 default:
-                    throw new System.ArgumentOutOfRangeException("fieldCount has to be between 1 and 4.");
+                    throw new System.ArgumentOutOfRangeException(nameof(fieldCount), "fieldCount has to be between 1 and 4.");
             }
         }
 

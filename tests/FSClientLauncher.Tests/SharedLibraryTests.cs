@@ -31,6 +31,8 @@ namespace FSClientLauncher.Tests
 			Assert.True(FEx.VersionUtilities.CompareVersions(null, "1") < 0);
 			Assert.Equal(new Version(2, 1, 0, 0), FEx.VersionUtilities.Pad(new Version(2, 1)));
 			Assert.Equal(new Version(2, 1), FEx.VersionUtilities.Trim(new Version(2, 1, 0, 0)));
+			Assert.Equal(new Version(2, 1, 0, 5), FEx.VersionUtilities.Trim(new Version(2, 1, 0, 5)));
+			Assert.Equal(new Version(2, 1, 0, 5), VersionUtilities.Trim(new Version(2, 1, 0, 5)));
 			Assert.Throws<ArgumentOutOfRangeException>(() => FEx.VersionUtilities.Truncate(new Version(1, 2), 5));
 		}
 
@@ -89,6 +91,9 @@ namespace FSClientLauncher.Tests
 			Assert.True(disposed);
 			Assert.Equal(new[] { "aa", "b" }, FEx.EnumarableExtensions.DistinctBy(new[] { "aa", "b", "cc" }, s => s.Length));
 			Assert.Equal(new[] { 3, 1, 2 }, FEx.EnumarableExtensions.OrderBySample(new[] { 1, 2, 3 }, new[] { 3, 1 }));
+			var longSample = Enumerable.Range(0, 11).Select(i => i.ToString()).ToArray();
+			Assert.Equal(new[] { "3", null }, FEx.EnumarableExtensions.OrderBySample(new[] { null, "3" }, longSample));
+			Assert.Equal(new[] { "3", null }, EnumerableExtensions.OrderBySample(new[] { null, "3" }, longSample));
 			Assert.Equal("a1", FEx.EnumarableExtensions.ToDictionaryChecked(new[] { "a1", "a2" }, s => s[0], s => s)['a']);
 		}
 
@@ -130,6 +135,7 @@ namespace FSClientLauncher.Tests
 				FEx.FSLogger.LogAppend(" more");
 				FEx.FSLogger.LogException(new InvalidOperationException("outer", new Exception("inner")));
 			}
+			Assert.ThrowsAny<IOException>(() => FEx.FSLogger.CreateFileListener(Path.Combine(file + ".missing", "x.log")));
 			FEx.FSLogger.Log("not seen");
 			Assert.Equal(1, seen[0].Indent);
 			Assert.False(seen[1].NewLine);

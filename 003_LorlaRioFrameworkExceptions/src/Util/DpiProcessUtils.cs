@@ -91,9 +91,9 @@ namespace LorlaRio.FrameworkExceptions.Util
         public static void InitProcessDPI()
         {
             // The scaling is switched off on request by a command line switch or a marker file.
-            if((OSVersion >= new Version(6, 3)) && (Environment.GetCommandLineArgs().Any(arg => @"\nodpi".Equals(arg,StringComparison.OrdinalIgnoreCase) || "--nodpi".Equals(arg, StringComparison.OrdinalIgnoreCase) )) || File.Exists(@"no-dpi-scaling")) {
-                // The file check is outside the OS version condition, so a 'no-dpi-scaling' file
-                // in the working directory takes this branch on any Windows version.
+            if((OSVersion >= new Version(6, 3)) && (Environment.GetCommandLineArgs().Any(arg => @"\nodpi".Equals(arg,StringComparison.OrdinalIgnoreCase) || "--nodpi".Equals(arg, StringComparison.OrdinalIgnoreCase) ) || File.Exists(@"no-dpi-scaling"))) {
+                // The OS version condition covers the switch and the 'no-dpi-scaling' file, since
+                // Shcore.dll is missing before Windows 8.1.
                 SetProcessDpiAwareness(PROCESS_DPI_AWARENESS.PROCESS_DPI_UNAWARE);
             } 
             else if(OSVersion.Major >= 6)
