@@ -155,6 +155,8 @@ namespace FSClientLauncher.Tests
 				ConfigService.Get.UseJavaVersion = UseJavaVersion.Supported;
 				Assert.Contains("jdk21", JavaRuntimeService.Get.GetRuntime(versions).JavawExePath);
 				versions.RemoveAt(0);
+				Assert.Contains("jdk11", JavaRuntimeService.Get.GetRuntime(versions).JavawExePath);
+				versions.RemoveAt(0);
 				Assert.Throws<Exception>(() => JavaRuntimeService.Get.GetRuntime(versions));
 			}
 			finally

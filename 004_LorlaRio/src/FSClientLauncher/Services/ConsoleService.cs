@@ -159,7 +159,7 @@ namespace LorlaRio.FSClientLauncher.Services
             {
                 // Builds a cumulative mask. TraceLevel Warning gives Critical | Error | Warning,
                 // so Information and Verbose events are not displayed.
-                SourceLevels level = SourceLevels.Off;
+                SourceLevels level = ConfigService.Get.TraceLevel == SourceLevels.All ? SourceLevels.All : SourceLevels.Off;
                 if (ConfigService.Get.TraceLevel >= SourceLevels.Critical)
                     level |= SourceLevels.Critical;
                 if (ConfigService.Get.TraceLevel >= SourceLevels.Error)

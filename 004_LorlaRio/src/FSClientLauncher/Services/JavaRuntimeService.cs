@@ -37,7 +37,7 @@ namespace LorlaRio.FSClientLauncher.Services
 						versions = javaVersions.Where(v => v.ReleaseState == JavaReleaseState.Recommended);
 						break;
 					case UseJavaVersion.Supported:
-						versions = javaVersions.Where(v => v.ReleaseState == JavaReleaseState.None || v.ReleaseState == JavaReleaseState.Supported);
+						versions = javaVersions.Where(v => v.ReleaseState == JavaReleaseState.None || v.ReleaseState == JavaReleaseState.Supported || v.ReleaseState == JavaReleaseState.Recommended);
 						break;
 					case UseJavaVersion.Experimental:
 						versions = javaVersions;

@@ -16,7 +16,7 @@ namespace LorlaRio.FSClientLauncher.Services
         public MessageBoxResult Msg(string message, MessageBoxButton buttons = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None)
         {
             MessageBoxResult result = MessageBoxResult.OK;
-            Dispatcher.CurrentDispatcher.Invoke(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 result = MessageBox.Show(message, MessageCaption, buttons, icon);
             });
