@@ -183,6 +183,9 @@ namespace FSClientLauncher.Setup.Gui
                             if (this.IsUpgrade)
                             {
                                 Log("Current installation of older version found, proceeding with upgrade");
+                                // IsUpgrade is only known after detection: choose the folder again, so
+                                // -installdir is not used for the upgrade.
+                                this.InitializeMsiProperties();
                             }
                             else
                             {
@@ -273,8 +276,9 @@ namespace FSClientLauncher.Setup.Gui
             for (int i = 0; i < args.Length; i++)
             {
                 // The switch is matched case-insensitively. Its value is the next argument, and i
-                // is advanced past it so the value is not read again as a switch.
-                if (args[i].ToLowerInvariant() == CMD_INSTALLDIR)
+                // is advanced past it so the value is not read again as a switch; as the last
+                // argument it has no value and is ignored.
+                if (args[i].ToLowerInvariant() == CMD_INSTALLDIR && i + 1 < args.Length)
                 {
                     Log("'" + CMD_INSTALLDIR + "' detected: '" + args[i + 1] + "'");
                     this.cmdInstallDir = args[i + 1];
@@ -983,11 +987,11 @@ namespace FSClientLauncher.Setup.Gui
             try
             {
                 // Windows Installer calls this hook twice for one lock event (see the remarks
-                // above). The flag flips on each call, so the first call of each pair is answered
-                // with Retry and only the second is shown or logged.
+                // above). The flag flips on each call, so the first call of each pair, which has
+                // the files, is shown or logged and the empty second is answered with Retry.
                 this.filesInUseActive = !this.filesInUseActive;
 
-                if (this.filesInUseActive)
+                if (!this.filesInUseActive)
                 {
                     Log(action + "Scipping unnecessary MSI callback 'ExecuteFilesInUse'");
                     e.Result = Result.Retry;
