@@ -8,10 +8,10 @@ namespace ALRATO.Shared {
 	/// 加解密算法类
 	/// </summary>
 	public class FrameworkCrypto {
-		private static readonly byte[] InitK
+		private static readonly byte[] DefaultKey
 			= new byte[32];
 
-		private static readonly byte[] InitV
+		private static readonly byte[] DefaultIV
 			= new byte[16];
 
 		/// <summary>
@@ -20,7 +20,7 @@ namespace ALRATO.Shared {
 		/// <param name="password"></param>
 		/// <returns></returns>
 		public static string Encrypt(string password) {
-			return Encrypt(password, InitK, InitV);
+			return Encrypt(password, DefaultKey, DefaultIV);
 		}
 
 		/// <summary>
@@ -29,7 +29,7 @@ namespace ALRATO.Shared {
 		/// <param name="encoded"></param>
 		/// <returns></returns>
 		public static string Decrypt(string encoded) {
-			return Decrypt(encoded, InitK, InitV);
+			return Decrypt(encoded, DefaultKey, DefaultIV);
 		}
 
 		/// <summary>
@@ -38,7 +38,7 @@ namespace ALRATO.Shared {
 		/// <param name="password"></param>
 		/// <returns></returns>
 		public static byte[] Encrypt(byte[] password) {
-			return Encrypt(password, InitK, InitV);
+			return Encrypt(password, DefaultKey, DefaultIV);
 		}
 
 		/// <summary>
@@ -47,7 +47,7 @@ namespace ALRATO.Shared {
 		/// <param name="encoded"></param>
 		/// <returns></returns>
 		public static byte[] Decrypt(byte[] encoded) {
-			return Decrypt(encoded, InitK, InitV);
+			return Decrypt(encoded, DefaultKey, DefaultIV);
 		}
 
 		/// <summary>

@@ -29,9 +29,9 @@ namespace ALRATO.Shared
             }
             // A Bitmap argument is passed on as is, so BitmapToIcon disposes the caller's image.
             // Any other Image is copied first, and only the copy is disposed.
-            if (image is Bitmap)
+            if (image is Bitmap bitmap)
             {
-                return BitmapToIcon((Bitmap)image);
+                return BitmapToIcon(bitmap);
             }
             return BitmapToIcon(new Bitmap(image));
         }

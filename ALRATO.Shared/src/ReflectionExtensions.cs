@@ -88,7 +88,7 @@ namespace ALRATO.Shared
             // System.Collections.Generic.List<System.Int32>.
             string name = t.GetGenericTypeDefinition().FullName;
             string typeName = name.Substring(0, name.IndexOf('`'));
-            string arguments = string.Join(", ", t.GetGenericArguments().Select(type => @GetCodeFullname(type)).ToArray());
+            string arguments = string.Join(", ", t.GetGenericArguments().Select(type => GetCodeFullname(type)).ToArray());
             return typeName + "<" + arguments + ">";
         }
     }

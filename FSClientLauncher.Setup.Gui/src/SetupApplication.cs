@@ -413,7 +413,7 @@ namespace FSClientLauncher.Setup.Gui
             Log(action + "Retrieving registry values of previous installation");
             // On a 64-bit OS the 64-bit view is opened explicitly, so this process reads the same
             // SOFTWARE key whether it runs as a 32-bit or a 64-bit process.
-            using (RegistryKey baseKey = this.GetRegistryHiveOnBit(Microsoft.Win32.RegistryHive.LocalMachine))
+            using (RegistryKey baseKey = this.GetRegistryHiveOnBit(RegistryHive.LocalMachine))
             {
                 // The path is built from the bundle variables, so InitializeBundleProperties must
                 // have run first.
@@ -720,12 +720,12 @@ namespace FSClientLauncher.Setup.Gui
         /// <summary>
         /// Shows a close message if users wants to cancel progress.
         /// </summary>
-        public System.Windows.MessageBoxResult ShowCloseMessageMox()
+        public MessageBoxResult ShowCloseMessageBox()
         {
             return guiService.ShowMessageBox("Cancel Installation?",
                                          "Cancel",
-                                         System.Windows.MessageBoxButton.OKCancel,
-                                         System.Windows.MessageBoxImage.Warning);
+                                         MessageBoxButton.OKCancel,
+                                         MessageBoxImage.Warning);
         }
 
         /// <summary>
@@ -1066,7 +1066,7 @@ namespace FSClientLauncher.Setup.Gui
             if (this.cancelProgressRequested)
             {
                 Log(action + "Cancellation of running progress was requested!");
-                if (this.ShowCloseMessageMox() == MessageBoxResult.OK)
+                if (this.ShowCloseMessageBox() == MessageBoxResult.OK)
                 {
                     this.SetCancelledByUser();
                     e.Result = Result.Cancel;

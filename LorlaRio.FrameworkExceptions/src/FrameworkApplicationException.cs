@@ -50,11 +50,11 @@ namespace LorlaRio.FrameworkExceptions
         public FrameworkApplicationException(string msg, int severity, Exception innerEx) : base(msg, innerEx)
         {
             // there is no explicit severity, maybe there is one in the inner exception?
-            if (severity == 0 && innerEx is FrameworkApplicationException is2Ex)
+            if (severity == 0 && innerEx is FrameworkApplicationException innerFrameworkEx)
             {
                 // A zero severity means "not given", so the inner framework exception's severity
                 // is taken over. An explicit severity always wins.
-                Severity = is2Ex.Severity;
+                Severity = innerFrameworkEx.Severity;
             }
             else
             {

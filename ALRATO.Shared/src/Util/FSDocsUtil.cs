@@ -18,7 +18,7 @@ namespace ALRATO.Shared.Util
 
                     // A Preview description takes precedence over EnableInternalFeatures. Example
                     // for version 4.2: v4.2/, v4.2.preview/ or v4.2.pre/.
-                    var hint = VersionUtilities.GetAssemblyDescription() == "Preview"
+                    var hint = VersionUtilities.GetAssemblyDescription() == VersionUtilities.PREVIEW
                         ? ".preview"
                         : string.Equals(System.Configuration.ConfigurationManager.AppSettings["EnableInternalFeatures"], "true", StringComparison.OrdinalIgnoreCase)
                             ? ".pre"

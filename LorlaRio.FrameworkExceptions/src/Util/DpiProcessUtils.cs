@@ -45,10 +45,10 @@ namespace LorlaRio.FrameworkExceptions.Util
                             string revision = key.GetValue("UBR").ToString();
                             // The parse can fail, for example when a value is empty, and then
                             // Environment.OSVersion is used instead.
-                            if(Version.TryParse(major + "." + minor + "." + build + "." + revision, out Version? overa))
+                            if(Version.TryParse(major + "." + minor + "." + build + "." + revision, out Version? osVersion))
                             {
                                 // Beispielhaft für Windows 11 OS-Version 10.0.22621.1992
-                                _OSVersion = overa;
+                                _OSVersion = osVersion;
                             }
                             else
                             {

@@ -192,7 +192,7 @@ namespace LorlaRio.FSClientLauncher.Services
             return false;
         }
 
-        public void DeleteChachedSplashImage(string brokerUrl)
+        public void DeleteCachedSplashImage(string brokerUrl)
         {
             string filePath = Path.Combine(GetImageDir(brokerUrl, false), SplashImageFileName);
             if (File.Exists(filePath))

@@ -253,8 +253,8 @@ namespace LorlaRio.FSClientLauncher.Services
         /// </summary>
         public void UpdateAppDataDirectories()
         {
-            UpdateDir(ConfigService.Get.AppDataPath, () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "FSClientLauncher"));
-            UpdateDir(ConfigService.Get.LocalAppDataPath, () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FSClientLauncher"));
+            UpdateDir(AppDataPath, () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "FSClientLauncher"));
+            UpdateDir(LocalAppDataPath, () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FSClientLauncher"));
         }
 
         private void UpdateDir(string currentDir, Func<string> getLegacyDir)

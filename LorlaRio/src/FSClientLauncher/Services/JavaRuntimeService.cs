@@ -80,9 +80,7 @@ namespace LorlaRio.FSClientLauncher.Services
 
 		private static JavaRuntime GetJDKRuntime(int javaVersionNumber)
 		{
-			var javaFolder = "jdk" + javaVersionNumber;
-			var javaFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, javaFolder);
-			string javaHome = javaFolderPath;
+			string javaHome = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "jdk" + javaVersionNumber);
 
 			var subDir = Directory.EnumerateDirectories(javaHome, "jdk*").FirstOrDefault(dir => File.Exists(Path.Combine(javaHome, dir, "bin", "javaw.exe")));
 			if (!String.IsNullOrEmpty(subDir))
@@ -92,7 +90,7 @@ namespace LorlaRio.FSClientLauncher.Services
 
 			// optionally replace with external JDK if environment variable is set to a valid path
 			// FSCL_JDK11 for Java 11, FSCL_JDK21 for Java 21
-			var versionJavaHome = GetJavaRuntimeFromEnviromentVariables("FSCL_JDK" + javaVersionNumber);
+			var versionJavaHome = GetJavaRuntimeFromEnvironmentVariables("FSCL_JDK" + javaVersionNumber);
 			if (!String.IsNullOrEmpty(versionJavaHome))
 				javaHome = versionJavaHome;
 
@@ -101,9 +99,7 @@ namespace LorlaRio.FSClientLauncher.Services
 
 		private static JavaRuntime GetJava8Runtime()
 		{
-			var javaFolder = "jre8";
-			var javaFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, javaFolder);
-			string javaHome = javaFolderPath;
+			string javaHome = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "jre8");
 
 			var subDir = Directory.EnumerateDirectories(javaHome, "update*").FirstOrDefault(dir => File.Exists(Path.Combine(javaHome, dir, "bin", "javaw.exe")));
 			if (!String.IsNullOrEmpty(subDir))
@@ -113,14 +109,14 @@ namespace LorlaRio.FSClientLauncher.Services
 
 			// optionally replace with external JRE if environment variable is set to a valid path
 			// FSCL_JRE8 for Java 8
-			var versionJavaHome = GetJavaRuntimeFromEnviromentVariables("FSCL_JRE8");
+			var versionJavaHome = GetJavaRuntimeFromEnvironmentVariables("FSCL_JRE8");
 			if (!String.IsNullOrEmpty(versionJavaHome))
 				javaHome = versionJavaHome;
 
 			return new JavaRuntime(Path.Combine(javaHome, "bin", "javaw.exe"), ConfigService.Get.Java8VmArguments);
 		}
 
-		private static string GetJavaRuntimeFromEnviromentVariables(string variableName)
+		private static string GetJavaRuntimeFromEnvironmentVariables(string variableName)
 		{
 			var path = Environment.GetEnvironmentVariable(variableName);
 			if (!string.IsNullOrEmpty(path))

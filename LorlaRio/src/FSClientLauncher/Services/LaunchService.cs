@@ -411,7 +411,7 @@ namespace LorlaRio.FSClientLauncher.Services
 
 		public void DeleteSplashImage()
 		{
-			CacheService.Get.DeleteChachedSplashImage(launchInfo?.Broker);
+			CacheService.Get.DeleteCachedSplashImage(launchInfo?.Broker);
 		}
 	}
 }

@@ -24,12 +24,12 @@ namespace LorlaRio.FSClientLauncher.Views
 		{
 			try
 			{
-				var logFolderPath = LorlaRio.FSClientLauncher.ViewModels.ConfigVm.Get.CacheFolderPath;
+				var cacheFolderPath = ConfigVm.Get.CacheFolderPath;
 
 				// The folder is created first so the shell always has an existing folder to open.
 				// A failure is only traced.
-				Directory.CreateDirectory(logFolderPath);
-				Process.Start(logFolderPath);
+				Directory.CreateDirectory(cacheFolderPath);
+				Process.Start(cacheFolderPath);
 			}
 			catch (Exception ex)
 			{
