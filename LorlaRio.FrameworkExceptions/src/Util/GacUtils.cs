@@ -174,11 +174,11 @@ namespace LorlaRio.FrameworkExceptions.Util
 
             // Satellite resource and publisher policy folders are skipped; the folder name is used
             // as the assembly name.
-            foreach (var pkTokenDir in dir.EnumerateDirectories().Where(dir => !dir.Name.EndsWith(".resources", StringComparison.OrdinalIgnoreCase) && !dir.Name.StartsWith("policy.", StringComparison.OrdinalIgnoreCase)))
+            foreach (var assemblyNameDir in dir.EnumerateDirectories().Where(dir => !dir.Name.EndsWith(".resources", StringComparison.OrdinalIgnoreCase) && !dir.Name.StartsWith("policy.", StringComparison.OrdinalIgnoreCase)))
             {
-                string name = pkTokenDir.Name;
+                string name = assemblyNameDir.Name;
 
-                foreach (var versionCultureDir in pkTokenDir.EnumerateDirectories())
+                foreach (var versionCultureDir in assemblyNameDir.EnumerateDirectories())
                 {
                     var dllFile = versionCultureDir.EnumerateFiles().FirstOrDefault(f => f.Name.Equals(name + ".dll", StringComparison.OrdinalIgnoreCase));
 
